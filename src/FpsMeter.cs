@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets
+{
+    public class FpsMeter : MonoBehaviour
+    {
+    }
+}
