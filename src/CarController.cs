@@ -527,7 +527,7 @@ namespace Assets
             if (_flipsCounter.IsFlying)
                 speedModifier = 2f;
 
-            enemy.DestroyCollisionSource(Body.velocity, speedModifier, muzzle: true);
+            enemy.DestroyCollisionSource(Body.velocity, speedModifier, addToScore: true);
 
             CollisionSlowdown(slowSpeed);
         }

@@ -52,7 +52,7 @@ namespace Assets
         private Dictionary<int, CarProgress> _progressData = new Dictionary<int, CarProgress>();
 
         /// <summary>
-        /// Adds empty entries for new cars and drops entries for cars no longer in content. The
+        /// Adds new entries for new cars and drops entries for cars no longer in content. The
         /// removals are listed first because the dictionary cannot change while it is being
         /// enumerated.
         /// </summary>
@@ -60,18 +60,17 @@ namespace Assets
         {
             var schema = Singleton<ContentManager>.Instance.Cars;
 
-            var notPresent = schema.Where(s => !_progressData.ContainsKey(s._id)).Select(s => s._id);
-            var excessive = _progressData.Keys.Where(s => !schema.Any(t => t._id == s));
+            var notPresent = schema.Where(s => !_progressData.ContainsKey(s._id)).ToArray();
+            var excessive = _progressData.Keys.Where(s => !schema.Any(t => t._id == s)).ToArray();
 
-            // The lazy query is consumed while entries are removed from the same dictionary.
             foreach (var entry in excessive)
             {
                 _progressData.Remove(entry);
             }
 
-            foreach (var id in notPresent)
+            foreach (var car in notPresent)
             {
-                _progressData[id] = new CarProgress();
+                _progressData[car._id] = NewProgress(car);
             }
         }
 
@@ -95,14 +94,17 @@ namespace Assets
             }
         }
 
+        /// <summary>
+        /// A car is locked until it is bought.
+        /// </summary>
         public bool IsCarLocked(Car car)
         {
-            return false;
+            return !this[car]._wasBought;
         }
 
         public bool IsCarAvailable(Car car)
         {
-            return true;
+            return this[car]._isAvailable;
         }
 
         /// <summary>
@@ -216,34 +218,41 @@ namespace Assets
         }
 
         /// <summary>
-        /// Hidden cars start with every customization at max level; all others start at -1. The car
-        /// with the lowest id becomes available.
+        /// The car with the lowest id becomes available.
         /// </summary>
         public void LoadDefault()
         {
-            var customizations = ((Customization.ID[]) Enum.GetValues(typeof (Customization.ID)));
             foreach (Car car in Singleton<ContentManager>.Instance.Cars)
             {
-                var progress = new CarProgress();
-                _progressData[car._id] = progress;
-
-                foreach (Customization.ID id in customizations)
-                {
-                    if (car._hideInGarage)
-                    {
-                        // Throws if a hidden car meets a customization missing from content.
-                        Customization information = Singleton<ContentManager>.Instance.FindCustomization(id);
-                        progress._customizationLevels[id] = information._levels.Count()-1;
-                    }
-                    else
-                    {
-                        progress._customizationLevels[id] = -1;
-                    }
-                }
+                _progressData[car._id] = NewProgress(car);
             }
 
             // Throws if content has no cars.
             _progressData[_progressData.Keys.Min()]._isAvailable = true;
+        }
+
+        /// <summary>
+        /// Hidden cars start with every customization at max level; all others start at -1.
+        /// </summary>
+        private static CarProgress NewProgress(Car car)
+        {
+            var customizations = ((Customization.ID[]) Enum.GetValues(typeof (Customization.ID)));
+            var progress = new CarProgress();
+
+            foreach (Customization.ID id in customizations)
+            {
+                if (car._hideInGarage)
+                {
+                    // Throws if a hidden car meets a customization missing from content.
+                    Customization information = Singleton<ContentManager>.Instance.FindCustomization(id);
+                    progress._customizationLevels[id] = information._levels.Count()-1;
+                }
+                else
+                {
+                    progress._customizationLevels[id] = -1;
+                }
+            }
+            return progress;
         }
 
         #endregion

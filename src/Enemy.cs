@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using Game.Scripts.Game.Levels;
-using Assets.Scripts.Game.Achievements;
 
 namespace Assets
 {

@@ -76,7 +76,7 @@ namespace Assets
             _transform.Dispose();
         }
         
-        public void Write(Object obj)
+        public void Write(object obj)
         {
             _serializer.Serialize(_overlayStream, obj);
         }

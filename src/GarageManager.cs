@@ -61,6 +61,7 @@ namespace Assets
             // lines would then throw.
             InvocationParameters param = this.InvokationArgs as InvocationParameters;
 
+            _textLockedCar = LocalizationManager.Instance.GetText("locked_car");
             OpenMain();
             SelectCar(param._selectedCarId);
 
@@ -68,7 +69,6 @@ namespace Assets
 
             // инициализируем счётчики денег и энергии
             _currencyView.Init(param2);
-            _textLockedCar = LocalizationManager.Instance.GetText("locked_car");
 
             Singleton<AudioManager>.Instance.ChangeMainMusic(_musicClip, false);
 
@@ -386,7 +386,7 @@ namespace Assets
             /// <summary>
             /// Create a garage screen invokation argument. Can be passed to GameManager.LoadScreen() invokation.
             /// </summary>
-            public InvocationParameters(int carId, Level level, bool phantom)
+            public InvocationParameters(int carId, Level level, bool phantom = false)
             {
                 _selectedCarId = carId;
                 _selectedLevel = level;

@@ -70,7 +70,7 @@ namespace Assets
                 _reasonText.text = LocalizationManager.Instance.GetText("out_of_fuel");
             }
 
-            if (reason == LevelManager.CompletionReason.PlayerStoppedMoving)
+            if (reason == LevelManager.CompletionReason.PassedFinishLine)
             {
                 _reasonText.text = LocalizationManager.Instance.GetText("level_complete");
                 // Time is split into hours, minutes and seconds. For example, 3725 gives 01 : 02 :

@@ -229,7 +229,7 @@ namespace Assets
             }
         }
 
-        public void ActivatePointers(List<GameObject> pointers, bool active)
+        public void ActivatePointers(List<GameObject> pointers, bool active = false)
         {
             foreach (GameObject gameObject in pointers)
             {

@@ -1,4 +1,3 @@
-using Game.Scripts.Game.Levels.Parser;
 using System.Linq;
 using UnityEngine;
 

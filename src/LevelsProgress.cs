@@ -38,8 +38,8 @@ namespace Assets
         {
             var schema = Singleton<ContentManager>.Instance.Levels;
 
-            var notPresent = schema.Where(s => !_progressData.ContainsKey(s._id)).Select(s => s._id);
-            var excessive = _progressData.Keys.Where(s => !schema.Any(t => t._id == s));
+            var notPresent = schema.Where(s => !_progressData.ContainsKey(s._id)).Select(s => s._id).ToArray();
+            var excessive = _progressData.Keys.Where(s => !schema.Any(t => t._id == s)).ToArray();
 
             foreach (var entry in excessive)
             {

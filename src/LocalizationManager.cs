@@ -9,10 +9,9 @@ using System;
 namespace Assets
 {
     /// <summary>
-    /// Declares Singleton of AudioManager, so its own Instance comes from the static field set in
-    /// BeginInit.
+    /// Its own Instance comes from the static field set in BeginInit.
     /// </summary>
-    public class LocalizationManager : Singleton<AudioManager>, IManager
+    public class LocalizationManager : Singleton<LocalizationManager>, IManager
     {
 
 		public int Priority

@@ -1,7 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.Game.Cars;
-using Game.Scripts.Utils;
-using Game.Scripts.Game.Levels;
 
 namespace Assets
 {

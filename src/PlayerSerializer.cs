@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using UnityEngine;
-using Assets.Achievements;
+using static Assets.Achievements;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif
@@ -71,8 +71,10 @@ namespace Assets
             Currency.ReadFrom(ctx);
             CalculateEnergy(_timestamp);
             Cars.ReadFrom(ctx);
+            Cars.SyncWithSchema();
             Cars.Purchaser = Purchaser;
             Levels.ReadFrom(ctx);
+            Levels.SyncWithSchema();
             Statistics.ReadFrom(ctx);
             Achievements.ReadFrom(ctx);
             Settings = ctx.Read<PlayerSettings>();

@@ -58,6 +58,8 @@ namespace Assets
 		        return false;
             }
 		    _leaderboards = new Leaderboards();
+		    _leaderboards.Init();
+		    _initialized = true;
 
 		    return true;
 		}
