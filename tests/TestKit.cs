@@ -94,9 +94,14 @@ namespace Tests
             };
         }
 
+        /// <summary>
+        /// A new object with a T whose fields are filled before it wakes, as in a scene.
+        /// </summary>
         public static T Make<T>(string name) where T : Component
         {
-            return (T)Fill(new GameObject(name).AddComponent(typeof(T)), 0);
+            Component made = null;
+            Engine.Build(() => made = Fill(new GameObject(name).AddComponent(typeof(T)), 0));
+            return (T)made;
         }
 
         /// <summary>
