@@ -215,6 +215,9 @@ namespace Tests
             Assert.Equal("Not enough energy", LocalizationManager.Instance.GetText("no_energy"));
             Assert.Equal("Images/logo_en", LocalizationManager.Instance.GetImagePath("logo"));
             Assert.Equal("Undefined", LocalizationManager.Instance.GetText("no_such_key"));
+            // A LocalizationManager made after the AudioManager leaves the sounds working.
+            new GameObject("Localization").AddComponent<LocalizationManager>();
+            Assert.NotNull(AudioManager.Instance.PlaySound(AudioClip.Create("click", 4410, 1, 44100, false), null, false, false));
 
             Game.Reset();
             System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo("ru-RU");
