@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public int layer;
         public bool isStatic;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object")
         {

@@ -20,11 +20,6 @@ namespace UnityEngine
             set { _name = value; }
         }
 
-        public int GetInstanceID()
-        {
-            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().Name + ")";
@@ -173,7 +168,6 @@ namespace UnityEngine
             var go = new GameObject(source.name);
             go.layer = source.layer;
             go.isStatic = source.isStatic;
-            go.tag = source.tag;
             go._activeSelf = source._activeSelf;
             if (source.transform is RectTransform)
             {

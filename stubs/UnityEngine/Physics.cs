@@ -162,7 +162,6 @@ namespace UnityEngine
     public sealed class PhysicsMaterial2D : Object
     {
         public float friction = 0.4f;
-        public float bounciness;
     }
 
     public sealed class Rigidbody2D : Component
@@ -224,12 +223,10 @@ namespace UnityEngine
         public Vector2 anchor;
         public JointSuspension2D suspension;
         public JointMotor2D motor;
-        public bool useMotor = true;
     }
 
     public class Collider : Behaviour
     {
-        public bool isTrigger;
     }
 
     public sealed class BoxCollider : Collider
@@ -255,7 +252,6 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger;
     }
 
     public sealed class BoxCollider2D : Collider2D

@@ -21,7 +21,6 @@ namespace UnityEngine
         public static float fixedDeltaTime = 0.02f;
 
         public static float time { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
 
         public static float deltaTime
@@ -36,7 +35,6 @@ namespace UnityEngine
 
         internal static void BeginFrame(float frameTime)
         {
-            unscaledDeltaTime = frameTime;
             _deltaTime = frameTime * timeScale;
             time += _deltaTime;
             realtimeSinceStartup += frameTime;
@@ -52,7 +50,6 @@ namespace UnityEngine
             time = 0;
             _deltaTime = 0;
             _levelLoadTime = 0;
-            unscaledDeltaTime = 0;
             realtimeSinceStartup = 0;
             timeScale = 1;
             fixedDeltaTime = 0.02f;
@@ -63,11 +60,7 @@ namespace UnityEngine
     {
         None = 0,
         Space = 32,
-        A = 97,
-        D = 100,
-        W = 119,
         UpArrow = 273,
-        DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
         LeftShift = 304
@@ -149,14 +142,11 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
         OSXPlayer = 1,
         WindowsPlayer = 2,
         WindowsEditor = 7,
         IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
+        LinuxPlayer = 13
     }
 
     public enum SystemLanguage

@@ -128,13 +128,11 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         private float _value;
-        public float minValue;
-        public float maxValue = 1;
 
         public float value
         {
             get { return _value; }
-            set { _value = Mathf.Clamp(value, minValue, maxValue); }
+            set { _value = Mathf.Clamp01(value); }
         }
     }
 
