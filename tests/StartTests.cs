@@ -49,11 +49,7 @@ namespace Tests
             {
                 for (int i = 0; i < parts.Count; i++)
                 {
-                    var part = change(i, parts[i]);
-                    if (part != null)
-                    {
-                        writer.Write(part);
-                    }
+                    writer.Write(change(i, parts[i]));
                 }
             }
         }
