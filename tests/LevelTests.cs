@@ -73,8 +73,7 @@ namespace Tests
         /// </summary>
         internal static LevelManager Play(int levelId, int carId, bool phantom = false)
         {
-            Game.Open(GameManager.ScreenType.Garage, new GarageManager.InvocationParameters(carId, ContentManager.Instance.Levels[levelId], phantom));
-            ((GarageManager)ScreenManager.Instance).PlayClicked();
+            Scenes.OpenGarage(carId, levelId, phantom).PlayClicked();
             Engine.Step(2);
             return (LevelManager)ScreenManager.Instance;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using Assets;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,9 +27,35 @@ namespace Tests
 
         public static GameObject AchievementButton()
         {
-            var template = Game.Make<AchievementButton>("AchievementButton");
-            template.gameObject.AddComponent<RectTransform>();
-            return template.gameObject;
+            return Prefab<AchievementButton>("AchievementButton").gameObject;
+        }
+
+        /// <summary>
+        /// A template to clone: a UI object whose filled parts are its children, so each clone
+        /// gets its own.
+        /// </summary>
+        public static T Prefab<T>(string name) where T : Component
+        {
+            var made = Game.Make<T>(name);
+            made.gameObject.AddComponent<RectTransform>();
+            foreach (var field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                var part = field.GetValue(made) as Component;
+                if (part != null)
+                {
+                    part.transform.SetParent(made.transform, false);
+                }
+            }
+            return made;
+        }
+
+        /// <summary>
+        /// Opens the garage through GameManager on the car and level.
+        /// </summary>
+        public static GarageManager OpenGarage(int carId, int levelId, bool phantom = false)
+        {
+            Game.Open(GameManager.ScreenType.Garage, new GarageManager.InvocationParameters(carId, ContentManager.Instance.Levels[levelId], phantom));
+            return (GarageManager)ScreenManager.Instance;
         }
     }
 }

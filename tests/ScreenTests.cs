@@ -22,7 +22,6 @@ namespace Tests
             Scenes.Garage(garage =>
             {
                 var buy = garage._buyUpgrades;
-                garage._achievements._achievementButton = Prefab<AchievementButton>("AchievementButton").gameObject;
                 buy._upgradeIcon = Enumerable.Range(0, 5).Select(i => new GameObject("Icon" + i)).ToList();
                 var tyres = Game.Make<BuyUpgradesButton>("Tyres");
                 tyres._customizationID = Customization.ID.Tyres;
@@ -55,7 +54,7 @@ namespace Tests
         {
             Game.Scene<MapMenu>("Map", map =>
             {
-                map._levelPrefab = Prefab<MapMenuButton>("LevelCard");
+                map._levelPrefab = Scenes.Prefab<MapMenuButton>("LevelCard");
                 for (int i = 0; i < 3; i++)
                 {
                     var star = new GameObject("Star" + i);
@@ -66,25 +65,9 @@ namespace Tests
             });
         }
 
-        private static T Prefab<T>(string name) where T : Component
-        {
-            var made = Game.Make<T>(name);
-            made.gameObject.AddComponent<RectTransform>();
-            foreach (var field in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                var part = field.GetValue(made) as Component;
-                if (part != null)
-                {
-                    part.transform.SetParent(made.transform, false);
-                }
-            }
-            return made;
-        }
-
         public static GarageManager OpenGarage(int carId, int levelId = 1)
         {
-            Game.Open(GameManager.ScreenType.Garage, new GarageManager.InvocationParameters(carId, ContentManager.Instance.Levels[levelId]));
-            return (GarageManager)ScreenManager.Instance;
+            return Scenes.OpenGarage(carId, levelId);
         }
 
         public static void Own(int carId)

@@ -59,7 +59,7 @@ namespace Tests
             Assert.DoesNotContain(Appodeal.SKIPPABLE_VIDEO, Appodeal.Shown);
 
             Game.Player.Currency._disableAds = false;
-            Game.Open(GameManager.ScreenType.Garage, new GarageManager.InvocationParameters(0, ContentManager.Instance.Levels[0]));
+            Scenes.OpenGarage(0, 0);
             Assert.Contains(Appodeal.SKIPPABLE_VIDEO, Appodeal.Shown);
             Assert.Equal(0, Game.Player.Statistics.PlayTimesUntilAdShown);
         }
