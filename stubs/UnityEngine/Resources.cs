@@ -104,6 +104,7 @@ namespace UnityEngine
                     asset = (Object)Activator.CreateInstance(type, true);
                     asset.name = name;
                     _cache[file] = asset;
+                    Serializer.InitDefaults(asset);
                     Serializer.Populate(asset, json, null);
                     Engine.Send(asset, "OnEnable");
                 }
@@ -130,6 +131,7 @@ namespace UnityEngine
         public static T FromJson<T>(string json)
         {
             var result = (T)Activator.CreateInstance(typeof(T), true);
+            Serializer.InitDefaults(result);
             Serializer.Populate(result, JObject.Parse(json), null);
             return result;
         }
