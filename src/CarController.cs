@@ -116,8 +116,7 @@ namespace Assets
             float wheelVelocity1 = -_frontWheel.connectedBody.angularVelocity;
             float wheelVelocity2 = -_rearWheel.connectedBody.angularVelocity;
 
-            // Dictionary order is not guaranteed, so when several checks are true in one step each
-            // of them calls CompleteLevel in turn; the map is rebuilt every physics step.
+            // The first check that is true ends the run; the map is rebuilt every physics step.
             var stopCheck = new Dictionary<LevelManager.CompletionReason, Func<bool>>
             {
                 {LevelManager.CompletionReason.None, () => false},
@@ -166,6 +165,8 @@ namespace Assets
                         
                         AudioManager.Instance.PlayDestroyCar();
                     }
+
+                    break;
                 }
             }
             

@@ -312,7 +312,7 @@ namespace Assets
         {
             // открываем магазин
             _shop.SetActive(true);
-            _disableWhenShopActive.SetActive(true);
+            _disableWhenShopActive.SetActive(false);
             _achievements.Close();
             _settings.SetActive(false);
 
@@ -342,8 +342,8 @@ namespace Assets
         }
 
         /// <summary>
-        /// Leaves _disableWhenShopActive active, as OpenShop does; only achievements and settings
-        /// switch it off.
+        /// Switches _disableWhenShopActive back on, which the shop, achievements and settings
+        /// switch off.
         /// </summary>
         public void OpenMain()
         {

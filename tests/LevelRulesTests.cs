@@ -31,10 +31,18 @@ namespace Tests
         }
 
         [Fact]
-        public void FuelFlippingDestructionAndStandingStillEachEndTheRunOnce()
+        public void FuelFlippingDestructionAndStandingStillEachEndTheRunOnceAndAFinishMetWithThemCountsAsTheFinish()
         {
             Boot();
             Assert.Equal("Out of fuel", EndReason((level, car) => Controller(level)._fuel = 0));
+            var money = Game.Player.Currency.Money;
+            Assert.Equal("Level complete", EndReason((level, car) =>
+            {
+                level.Statistics.Score = 100;
+                Controller(level)._fuel = 0;
+                car.Body.position = new Vector2(level.Args._value2._winXCoordinate, 0);
+            }));
+            Assert.Equal(100, Game.Player.Currency.Money - money);
             Assert.Equal("Car overturned", EndReason((level, car) =>
             {
                 car.Body.rotation = 180;

@@ -387,7 +387,7 @@ namespace Tests
 
             var panels = new[] { garage._shop, garage._achievements.gameObject, garage._settings, garage._disableWhenShopActive };
             garage.OpenShop();
-            Assert.Equal(new[] { true, false, false, true }, Screens.Active(panels));
+            Assert.Equal(new[] { true, false, false, false }, Screens.Active(panels));
             Assert.True(garage._shopSubscriptionBuyButton.activeSelf);
             garage.OpenAchievements();
             Assert.Equal(new[] { false, true, false, false }, Screens.Active(panels));
