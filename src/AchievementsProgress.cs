@@ -22,7 +22,7 @@ namespace Assets
         /// </summary>
         public void LoadDefault()
         {
-            Achievements = (Resources.Load("Achievements") as Achievements)._achievements;
+            Achievements = (Resources.Load("Achievements") as Achievements)._achievements.ToArray();
             for (int i = 0; i < Achievements.Count(); i++)
             {
                 Achievements[i]._currentProgress = 0;

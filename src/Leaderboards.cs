@@ -69,12 +69,12 @@ namespace Assets
     internal class VKCampaignLeaderboard : BaseVKLeaderboard<TimeSpan>
     {
         public Int32 LevelId { get; set; }
-        public override String Key { get { return "level"; } }
+        public override String Key { get { return "level" + LevelId; } }
     }
 
     internal class VKKillboard : BaseVKLeaderboard<Int64>
     {
-        public override String Key { get { return "level"; } }
+        public override String Key { get { return "kills"; } }
     }
 
     internal class VKSurvivalBoard : BaseVKLeaderboard<Single>

@@ -78,7 +78,7 @@ namespace Assets
                 if (stats.Time > 1)
                 {
                     var mTime = Mathf.Floor(stats.Time / 60);
-                    var sTime = stats.Time % 60;
+                    var sTime = Mathf.Floor(stats.Time % 60);
                     var hTime = Mathf.Floor(mTime / 60);
                     mTime = mTime % 60;
                     _timeText.text = hTime.ToString("00") + " : " + mTime.ToString("00") + " : " + sTime.ToString("00");

@@ -413,12 +413,12 @@ namespace Assets
         /// </summary>
         private System.Collections.IEnumerator ICompleteLevel(CompletionReason reason)
         {
+            _statistics.Time = Time.timeSinceLevelLoad - LevelStartTime;
             yield return new WaitForSecondsRealtime(2);
 
             Player player = Singleton<PlayerManager>.Instance.Player;
 
             SetTraveledDistance(_carController.Body.transform.position.x);
-            _statistics.Time = Time.timeSinceLevelLoad;
             _carUIControl.gameObject.SetActive(false);
             _completionMenu.Open(reason, _statistics, _args._value2);
 

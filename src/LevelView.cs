@@ -173,7 +173,7 @@ namespace Assets
                                        /**/2, 5, 4 };
             var roadUpVector = (e - s).normalized;
             var x = roadUpVector.x;
-            roadUpVector.x = roadUpVector.y;
+            roadUpVector.x = -roadUpVector.y;
             roadUpVector.y = x;
             var bumpNorm = -(bumpVector.normalized);
             var tem = bumpNorm.y;

@@ -45,7 +45,7 @@ namespace Assets
         /// <summary>
         /// Always leaves Player non-null and Initialized true: a missing file or an IOException
         /// while reading falls back to LoadDefault. Exceptions other than IOException propagate and
-        /// leave Initialized false.
+        /// leave Initialized false, so Save leaves the file as it is.
         /// </summary>
         private void Load()
         {
@@ -100,7 +100,7 @@ namespace Assets
         
         public void Save()
         {
-            if (Player == null)
+            if (!Initialized)
             {
                 Debug.LogWarning("nothing to save yet");
                 return;

@@ -99,6 +99,7 @@ namespace Assets
                 // Unrecoverable state.
                 
                 Currency.Energy = 0;
+                prev = now;
             }
             TimeSpan diff = now - prev;
             Currency.Energy += (Single)diff.TotalMinutes * ENERGY_PER_MINUTE;
@@ -248,10 +249,11 @@ namespace Assets
         public void RecordLevelStatistics(LevelManager.LevelStatistics stats)
         {
             var data = new Statistics() {
-                Score = stats.Score,
-                Paratroopers = stats.ParatrooperKills,
-                Roadkills = stats.Roadkills,
-                Flips = stats.Flips
+                Score = Data.Score + stats.Score,
+                Paratroopers = Data.Paratroopers + stats.ParatrooperKills,
+                Roadkills = Data.Roadkills + stats.Roadkills,
+                Flips = Data.Flips + stats.Flips,
+                SurvivalRecord = Data.SurvivalRecord
             };
 
             Data = data;

@@ -139,6 +139,7 @@ namespace Tests
 
             level = Play(1, 1);
             level.Statistics.Roadkills = 1;
+            Engine.Step(200);
             Finish(level);
             Assert.Equal(new[] { 2, 1, 1 }, new[] { entry._kills, entry._flips, entry._sky });
             Assert.True(entry._time > 0);

@@ -338,6 +338,12 @@ namespace Tests
             level.Statistics.Score = 100;
             level.Statistics.Roadkills = 2;
             level.Statistics.Flips = 1;
+            // The time counts from the end of the three second countdown.
+            for (int i = 0; i < 3250; i++)
+            {
+                car.Body.velocity = new Vector2(0.01f, 0);
+                Engine.Step();
+            }
 
             var log = Logged(() =>
             {
@@ -353,13 +359,13 @@ namespace Tests
             Assert.Equal(float.PositiveInfinity, car.RearWheelJoint.motor.maxMotorTorque);
             var menu = level._completionMenu;
             Assert.Equal("Level complete", menu._reasonText.text);
-            Assert.Equal("00 : 00 : 02", menu._timeText.text);
+            Assert.Equal("00 : 01 : 02", menu._timeText.text);
 
             var player = Game.Player;
             Assert.Equal(300 + 100, player.Currency.Money);
             Assert.Equal(2, player.Levels[1]._kills);
             Assert.Equal(1, player.Levels[1]._flips);
-            Assert.Equal(2, player.Levels[1]._time);
+            Assert.Equal(62, player.Levels[1]._time);
             Assert.Equal(1, player.Levels[1]._stars);
             Assert.True(player.Levels[2]._open);
             Assert.True(player.Cars[2]._isAvailable);

@@ -181,9 +181,13 @@ namespace Tests
             Assert.True(SocialManager.Instance.Initialized);
             var boards = SocialManager.Instance.Leaderboards;
             Assert.True(boards.SubmitCampaign(1, TimeSpan.FromSeconds(70)));
+            Assert.True(boards.SubmitCampaign(2, TimeSpan.FromSeconds(90)));
             Assert.True(boards.SubmitKills(12));
             Assert.True(boards.SubmitSurvival(420.5f));
-            Assert.Equal(new object[] { TimeSpan.FromSeconds(70), 12L }, VkLeaderboards.Posted("level"));
+            // Each level's times and the kills go to boards of their own.
+            Assert.Equal(new object[] { TimeSpan.FromSeconds(70) }, VkLeaderboards.Posted("level1"));
+            Assert.Equal(new object[] { TimeSpan.FromSeconds(90) }, VkLeaderboards.Posted("level2"));
+            Assert.Equal(new object[] { 12L }, VkLeaderboards.Posted("kills"));
             Assert.Equal(new object[] { 420.5f }, VkLeaderboards.Posted("survival"));
         }
     }

@@ -108,8 +108,11 @@ namespace Tests
             var replay = new ReplayGrabber.ReplayData(ContentManager.Instance.Cars[1], player.Cars[1]) { _data = new ReplayGrabber.Rigidbody2DState[3] };
             player.Levels.SetProgress(ContentManager.Instance.Levels[1], stats, replay, 2, true);
             player.Statistics.RecordLevelStatistics(stats);
+            player.Statistics.RecordLevelStatistics(stats);
             player.Statistics.LastMap = 1;
             player.Achievements.IncrementAchievement(Achievements.AchievementType.KillZombie, 3);
+            // The player's progress is a copy: the asset it came from still holds none.
+            Assert.Equal(0, (Resources.Load("Achievements") as Achievements)._achievements[0]._currentProgress);
             player.Settings.Music = false;
 
             Game.Restart();
@@ -123,14 +126,15 @@ namespace Tests
             Assert.Equal(65, player.Levels[1]._time);
             Assert.Equal(3, player.Levels[1]._replayData._data.Length);
             Assert.Equal(1, player.Levels[1]._replayData.CarID);
-            Assert.Equal(40UL, player.Statistics.Data.Score);
+            Assert.Equal(80UL, player.Statistics.Data.Score);
+            Assert.Equal(4UL, player.Statistics.Data.Roadkills);
             Assert.Equal(1, player.Statistics.LastMap);
             Assert.Equal(3, player.Achievements.Achievements.First(a => a._type == Achievements.AchievementType.KillZombie)._currentProgress);
             Assert.False(player.Settings.Music);
         }
 
         [Fact]
-        public void AnUnreadableSaveStartsANewPlayer()
+        public void AnUnreadableSaveStartsANewPlayerAndABrokenOneIsNotWrittenOver()
         {
             Game.Reset();
             Game.Boot();
@@ -146,6 +150,14 @@ namespace Tests
 
             Assert.Equal(300, Game.Player.Currency.Money);
             Assert.True(Game.Player.Levels[0]._open);
+
+            Engine.Quit();
+            RewriteSave((i, part) => part is Dictionary<int, LevelsProgress.ProgressEntry> ? "broken" : part);
+            var saved = File.ReadAllBytes(SavePath);
+            Game.Reset(Game.DataDir);
+            Assert.Throws<InvalidCastException>(() => Game.Boot());
+            Engine.Quit();
+            Assert.Equal(saved, File.ReadAllBytes(SavePath));
         }
 
         [Fact]
@@ -201,6 +213,13 @@ namespace Tests
             Game.Reset(Game.DataDir);
             Game.Boot();
             Assert.Equal(7f, Game.Player.Currency.Energy);
+
+            // A save from the future (the clock was moved back) leaves no energy, and none below.
+            Engine.Quit();
+            RewriteSave((i, part) => i == 0 ? DateTime.UtcNow.AddHours(10) : part);
+            Game.Reset(Game.DataDir);
+            Game.Boot();
+            Assert.Equal(0f, Game.Player.Currency.Energy);
         }
 
         [Fact]
