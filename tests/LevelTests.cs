@@ -338,7 +338,8 @@ namespace Tests
             level.Statistics.Score = 100;
             level.Statistics.Roadkills = 2;
             level.Statistics.Flips = 1;
-            // The time counts from the end of the three second countdown.
+            // 65 s of slow driving, since standing still would end the run; the time counts from
+            // the end of the three second countdown.
             for (int i = 0; i < 3250; i++)
             {
                 car.Body.velocity = new Vector2(0.01f, 0);
