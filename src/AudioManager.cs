@@ -192,32 +192,32 @@ namespace Assets
                     }
                 }
 
-                AudioSource newReceiver = gameObject.AddComponent<AudioSource>();
+                AudioSource newAudioSource = gameObject.AddComponent<AudioSource>();
                 PlayAudio audio = new PlayAudio();
-                audio._audioSource = newReceiver;
+                audio._audioSource = newAudioSource;
                 audio._isMusic = isMusic;
                 audio._creatorObject = creator;
 
                 _audioSourceArray.Add(audio);
 
                 // New sources keep default pitch, so only reused ones need the reset above.
-                newReceiver.playOnAwake = false;
-                newReceiver.loop = loop;
+                newAudioSource.playOnAwake = false;
+                newAudioSource.loop = loop;
                 if (isMusic)
                 {
-                    newReceiver.outputAudioMixerGroup = _audioMixerMusic;
+                    newAudioSource.outputAudioMixerGroup = _audioMixerMusic;
                 }
                 else if (z)
                 {
-                    newReceiver.outputAudioMixerGroup = _audioZMixerSound;
+                    newAudioSource.outputAudioMixerGroup = _audioZMixerSound;
                 }
                 else
                 {
-                    newReceiver.outputAudioMixerGroup = _audioMixerSound;
+                    newAudioSource.outputAudioMixerGroup = _audioMixerSound;
                 }
-                newReceiver.clip = clip;
-                newReceiver.Play();
-                return newReceiver;
+                newAudioSource.clip = clip;
+                newAudioSource.Play();
+                return newAudioSource;
             }
 
             return null;

@@ -17,9 +17,9 @@ namespace Assets
             switch (reason)
             {
                 case CollisionEvent.Enter:
-                    var _object_ = args._value1 as ObstacleCollisionSource;
-                    if (_object_ != null && hitObstacle != null)
-                        hitObstacle(_object_);
+                    var obstacle = args._value1 as ObstacleCollisionSource;
+                    if (obstacle != null && hitObstacle != null)
+                        hitObstacle(obstacle);
 
                     var enemy = args._value1 as Enemy;
                     if (enemy != null && hitEnemy != null)

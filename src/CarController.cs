@@ -486,9 +486,9 @@ namespace Assets
 
             // Speed signed by horizontal direction, so reversing into an obstacle never exceeds a
             // positive terminal velocity.
-            float velocityVectorSignChanged = Body.velocity.magnitude * Mathf.Sign(Body.velocity.x);
+            float signedSpeed = Body.velocity.magnitude * Mathf.Sign(Body.velocity.x);
 
-            if (velocityVectorSignChanged > roadObject._terminalVelocity)
+            if (signedSpeed > roadObject._terminalVelocity)
             {
                 roadObject.DestroyCollisionSource(Body.velocity);
                 CollisionSlowdown(roadObject._velocityReduction);
@@ -585,23 +585,23 @@ namespace Assets
 
             _flipsCounter = GetComponent<FlipsCounter>();
 
-            var car_customizationLevels = PlayerManager.Instance.Player.Cars[car]._customizationLevels;
-            int idTyres = car_customizationLevels[Customization.ID.Tyres];
-            int idPlow = car_customizationLevels[Customization.ID.Plow];
-            int idNitro = car_customizationLevels[Customization.ID.Nitro];
-            int idFuel = car_customizationLevels[Customization.ID.Fuel];
-            int idWeapon = car_customizationLevels[Customization.ID.Weapon];
+            var customizationLevels = PlayerManager.Instance.Player.Cars[car]._customizationLevels;
+            int tyresLevel = customizationLevels[Customization.ID.Tyres];
+            int plowLevel = customizationLevels[Customization.ID.Plow];
+            int nitroLevel = customizationLevels[Customization.ID.Nitro];
+            int fuelLevel = customizationLevels[Customization.ID.Fuel];
+            int weaponLevel = customizationLevels[Customization.ID.Weapon];
 
             _torque = car._motorPower;
             float carSpeedBonus = 0f;
 
-            if (idTyres >= 0)
+            if (tyresLevel >= 0)
             {
                 var customization = ContentManager.Instance.FindCustomization(Customization.ID.Tyres);
 
-                if (customization != null && customization._levels.Count() > idTyres)
+                if (customization != null && customization._levels.Count() > tyresLevel)
                 {
-                    Customization.Level level = customization._levels[idTyres];
+                    Customization.Level level = customization._levels[tyresLevel];
                     _torque = car._motorPower;
                     carSpeedBonus = level._modifier;
                 }
@@ -615,13 +615,13 @@ namespace Assets
 
             _maxFuel = car._fuel;
 
-            if (idFuel >= 0)
+            if (fuelLevel >= 0)
             {
                 var customization = ContentManager.Instance.FindCustomization(Customization.ID.Fuel);
 
-                if (customization != null && customization._levels.Count() > idFuel)
+                if (customization != null && customization._levels.Count() > fuelLevel)
                 {
-                    Customization.Level level = customization._levels[idFuel];
+                    Customization.Level level = customization._levels[fuelLevel];
                     _maxFuel = car._fuel * level._modifier;
                 }
             }
@@ -629,13 +629,13 @@ namespace Assets
 
             _maxNitro = 0f;
 
-            if (idNitro >= 0)
+            if (nitroLevel >= 0)
             {
                 var customization = ContentManager.Instance.FindCustomization(Customization.ID.Nitro);
 
-                if(customization != null && customization._levels.Count() > idNitro)
+                if(customization != null && customization._levels.Count() > nitroLevel)
                 {
-                    Customization.Level level = customization._levels[idNitro];
+                    Customization.Level level = customization._levels[nitroLevel];
                     _maxNitro = level._modifier;
                 }
             }
@@ -649,13 +649,13 @@ namespace Assets
 
             _plowModifier = 1f;
 
-            if (idPlow >= 0)
+            if (plowLevel >= 0)
             {
                 var customization = ContentManager.Instance.FindCustomization(Customization.ID.Plow);
 
-                if (customization != null && customization._levels.Count() > idPlow)
+                if (customization != null && customization._levels.Count() > plowLevel)
                 {
-                    Customization.Level level = customization._levels[idPlow];
+                    Customization.Level level = customization._levels[plowLevel];
                     _plowModifier = level._modifier;
                 }
             }
@@ -665,13 +665,13 @@ namespace Assets
 
             _maxAmmo = 0f;
 
-            if(idWeapon >= 0)
+            if(weaponLevel >= 0)
             {
                 var customization = ContentManager.Instance.FindCustomization(Customization.ID.Weapon);
 
-                if (customization != null && customization._levels.Count() > idWeapon)
+                if (customization != null && customization._levels.Count() > weaponLevel)
                 {
-                    Customization.Level level = customization._levels[idWeapon];
+                    Customization.Level level = customization._levels[weaponLevel];
                     _maxAmmo = Mathf.RoundToInt(level._modifier);
 
                     _weapon._ammo = (int)_maxAmmo;
@@ -681,7 +681,7 @@ namespace Assets
             _engineAudio = ContentManager.Instance.LoadCarsAudio(car._engineAudioName);
             _engineAudioStop = ContentManager.Instance.LoadCarsAudio(car._engineAudioStopName);
 
-            if (idNitro >= 0)
+            if (nitroLevel >= 0)
                 _nitroAudio = ContentManager.Instance.LoadCarsAudio(car._nitroAudioName);
                 
             _fuel = _maxFuel;

@@ -9,7 +9,7 @@ namespace Assets
     public sealed class CurrencyInventory : ISerializable
     {
         private static readonly int STARTING_MONEY = 300;
-        private static readonly int MAXIMUM_ENEGRY = 7;
+        private static readonly int MAXIMUM_ENERGY = 7;
 
         private static readonly Dictionary<string, int> _currencyIAPs = new Dictionary<string, int>
         {
@@ -33,7 +33,7 @@ namespace Assets
         /// <summary>
         /// Capped at 7 on set. No lower bound is enforced here.
         /// </summary>
-        public float Energy { get { return _energy; } set { _energy = Mathf.Min(MAXIMUM_ENEGRY, value); } }
+        public float Energy { get { return _energy; } set { _energy = Mathf.Min(MAXIMUM_ENERGY, value); } }
 
         public bool Locked { get { return _locker != null; } }
 
@@ -77,7 +77,7 @@ namespace Assets
         {
             _money = STARTING_MONEY;
             // Set through the property so the cap applies.
-            Energy = MAXIMUM_ENEGRY;
+            Energy = MAXIMUM_ENERGY;
         }
         #endregion
 

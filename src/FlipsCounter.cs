@@ -17,7 +17,7 @@ namespace Assets
         private int _lastState;
 
         private float _currAngle;
-        private int _i;
+        private int _stateCount;
         private Transform _carBodyTransform;
 
         void Start ()
@@ -38,9 +38,9 @@ namespace Assets
                 // sequence is then reset.
                 if ((_currAngle > 0 && _currAngle < 60) || _currAngle > 280)
                 {
-                    if (_i != 0)
+                    if (_stateCount != 0)
                     {
-                        if (_i == 2)
+                        if (_stateCount == 2)
                         {
                             if (_states[0] != _lastState)
                             {
@@ -49,12 +49,12 @@ namespace Assets
                                 PlayerManager.Instance.Player.Achievements.IncrementAchievement(Achievements.AchievementType.Flip, 1);
                             }
                             _states = new int[2];
-                            _i = 0;
+                            _stateCount = 0;
                         }
                         else
                         {
                             _states = new int[2];
-                            _i = 0;
+                            _stateCount = 0;
                         }
                     }
                 }
@@ -66,8 +66,8 @@ namespace Assets
                     // order they were entered.
                     if (_states[0] != 2 && _states[1] != 2)
                     {
-                        _states[_i] = 2;
-                        _i++;
+                        _states[_stateCount] = 2;
+                        _stateCount++;
                     }
                 }
                 if (_currAngle > 180 && _currAngle < 280)
@@ -75,12 +75,12 @@ namespace Assets
                     _lastState = 3;
                     if (_states[0] != 3 && _states[1] != 3)
                     {
-                        if (_i == _states.Count())
+                        if (_stateCount == _states.Count())
                         {
-                            Debug.Log(_i + " " + _states.Count());
+                            Debug.Log(_stateCount + " " + _states.Count());
                         }
-                        _states[_i] = 3;
-                        _i++;
+                        _states[_stateCount] = 3;
+                        _stateCount++;
                     }
                 }
             }
@@ -96,7 +96,7 @@ namespace Assets
         private void OnDisable()
         {
             _states = new int[2];
-            _i = 0;
+            _stateCount = 0;
         }
     }
 }

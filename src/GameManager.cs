@@ -153,8 +153,8 @@ namespace Assets
                 startLevel = 1;
             }
 
-            var level2 = ContentManager.Instance.Levels[startLevel];
-            Singleton<GameManager>.Instance.LoadScreen(GameManager.ScreenType.Garage, new GarageManager.InvocationParameters(PlayerManager.Instance.Player.Cars.BestCarPurchased()._id, level2));
+            var startingLevel = ContentManager.Instance.Levels[startLevel];
+            Singleton<GameManager>.Instance.LoadScreen(GameManager.ScreenType.Garage, new GarageManager.InvocationParameters(PlayerManager.Instance.Player.Cars.BestCarPurchased()._id, startingLevel));
         }
     }
 }

@@ -281,9 +281,8 @@ namespace Assets
 
             //Start of layers
             _carView.SetLayerRecursively(LayerMask.NameToLayer("Car"));
-            LevelManager.InvocationParameters peacefulLevel = (Instance as LevelManager)._args;
             // True when the driven car's id is lower than the level's own car id.
-            bool replacingPhantomCarFlipDetect = peacefulLevel._value1._id < peacefulLevel._value2._carID;
+            bool nerfCar = _args._value1._id < _args._value2._carID;
 
             //End of layers
             _carController = c.GetComponent<CarController>();
@@ -296,7 +295,7 @@ namespace Assets
                     _wheelRadius = _carView.WheelRadius,
                     _carChassisBindings = _carView.CarChassisBindings,
                     _weapon = _carView.Weapon
-                }, replacingPhantomCarFlipDetect);
+                }, nerfCar);
 
             _carUIControl.InitWith(_carController);
 
@@ -566,11 +565,11 @@ namespace Assets
 
                     Player player = Singleton<PlayerManager>.Instance.Player;
 
-                    float track = player.Currency._currencyMultiplier ?
+                    float multiplier = player.Currency._currencyMultiplier ?
                                   2f :
                                   1;
 
-                    return Score * coeff * track;
+                    return Score * coeff * multiplier;
                 }
             }
 

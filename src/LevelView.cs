@@ -73,19 +73,19 @@ namespace Assets
         {
             if (l._obstacles == null)
                 return;
-            foreach (var ll in l._obstacles)
+            foreach (var levelObstacle in l._obstacles)
             {
-                var prefabAsset = Singleton<ContentManager>.Instance.LoadLevelsPrefab(ll._prefabKey);
+                var prefabAsset = Singleton<ContentManager>.Instance.LoadLevelsPrefab(levelObstacle._prefabKey);
                 if (!prefabAsset)
                 {
-                    Debug.LogError("Unknown obstacle asset - "+ll._prefabKey);
+                    Debug.LogError("Unknown obstacle asset - "+levelObstacle._prefabKey);
                     continue;
                 }
 
                 // Each obstacle keeps its prefab's rotation and is placed at the level's location
                 // under the obstacles parent.
-                var obstacle = Instantiate(prefabAsset, ll._location, prefabAsset.transform.localRotation, _obstaclesParent.transform);
-                obstacle.name = ll._prefabKey;
+                var obstacle = Instantiate(prefabAsset, levelObstacle._location, prefabAsset.transform.localRotation, _obstaclesParent.transform);
+                obstacle.name = levelObstacle._prefabKey;
                 var oss = obstacle.GetComponentsInChildren<ObstacleCollisionSource>();
                 if (oss!=null && oss.Length>0)
                 {
@@ -156,7 +156,7 @@ namespace Assets
             // Clearing triangles before setting vertices keeps Unity from rejecting old indices
             // against a changed vertex count.
             mesh.triangles = null;
-            var vert = mesh.vertices = new[]
+            mesh.vertices = new[]
             {
                 s + roadLevelVector,
                 e + roadLevelVector,

@@ -16,8 +16,8 @@ namespace Assets
         // Use this for initialization
         void Start()
         {
-            var textToLocalize = LocalizationManager.Instance.GetImagePath(imageName);
-            GetComponent<Image>().sprite = Resources.Load<Sprite>(textToLocalize);
+            var imagePath = LocalizationManager.Instance.GetImagePath(imageName);
+            GetComponent<Image>().sprite = Resources.Load<Sprite>(imagePath);
         }
 
     }

@@ -41,13 +41,13 @@ namespace Assets
             }
 
 
-            var levelProgressText =
+            var levelProgress =
                 Singleton<PlayerManager>.Instance.Player.Levels[level._id];
-            _kills.text = levelProgressText._kills + "/" + level._zombieAmount;
-            _flips.text = levelProgressText._flips + "/" + level._flipsAmount;
-            _skyKills.text = levelProgressText._sky + "/" + level._skyAmount;
+            _kills.text = levelProgress._kills + "/" + level._zombieAmount;
+            _flips.text = levelProgress._flips + "/" + level._flipsAmount;
+            _skyKills.text = levelProgress._sky + "/" + level._skyAmount;
             // The description is shown only for levels the player has opened.
-            _description.gameObject.SetActive(levelProgressText._open);
+            _description.gameObject.SetActive(levelProgress._open);
 
             if (level.GetStars() >= 3)
             {
@@ -62,8 +62,8 @@ namespace Assets
                 _stars[i].SetActive(stars > i);
             }
 
-            var mTime = Mathf.Floor(levelProgressText._time / 60);
-            var sTime = levelProgressText._time % 60;
+            var mTime = Mathf.Floor(levelProgress._time / 60);
+            var sTime = levelProgress._time % 60;
             var hTime = Mathf.Floor(mTime / 60);
             mTime = mTime % 60;
             // Formats the best time as hh : mm : ss. For example, 3725 becomes 01 : 02 : 05.

@@ -5,7 +5,7 @@ namespace Assets
 {
     public class RestoreEnergy : MonoBehaviour
     {
-        Boolean _resyoreEnergy = false;
+        Boolean _restoreEnergy = false;
         Boolean _rewardedVideoClicked;
         // Use this for initialization
         void Start()
@@ -16,10 +16,10 @@ namespace Assets
         // Update is called once per frame
         void Update()
         {
-            if (_resyoreEnergy)
+            if (_restoreEnergy)
             {
                 Singleton<PlayerManager>.Instance.Player.Currency.Energy += 3;
-                _resyoreEnergy = false;
+                _restoreEnergy = false;
                 Close();
             }
         }
@@ -38,7 +38,7 @@ namespace Assets
         {
             if (_rewardedVideoClicked)
             {
-                _resyoreEnergy = true;
+                _restoreEnergy = true;
                 _rewardedVideoClicked = false;
             }
         }

@@ -176,21 +176,21 @@ namespace Assets
         /// </summary>
         public void ChangeSetting(ButtonState buttonState)
         {
-            var settingsManager = Singleton<PlayerManager>.Instance.Player;
+            var player = Singleton<PlayerManager>.Instance.Player;
             switch (_setting)
             {
 
                 case Setting.Sound:
-                    settingsManager.Settings.Sound = buttonState._value;
+                    player.Settings.Sound = buttonState._value;
                     break;
                 case Setting.Music:
-                    settingsManager.Settings.Music = buttonState._value;
+                    player.Settings.Music = buttonState._value;
                     break;
                 case Setting.Accelerometer:
-                    settingsManager.Settings.enableAccelerometer = buttonState._value;
+                    player.Settings.enableAccelerometer = buttonState._value;
                     break;
                 case Setting.AccelerometerSensitivity:
-                    settingsManager.Settings.accelerometerSensitivity = buttonState._accelerometerSensitivity;
+                    player.Settings.accelerometerSensitivity = buttonState._accelerometerSensitivity;
                     break;
                 default:
                     // Every Setting member is handled above, so this branch runs only if an

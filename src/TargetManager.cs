@@ -30,24 +30,24 @@ namespace Assets
                 return null;
             }
 
-            Transform rt = null;
+            Transform closest = null;
             float minDist = 0;
             for (int i = 0; i < _targets.Count; i++)
             {
                 Vector3 v = (_targets[i].position - to.position);
-                float curT = v.sqrMagnitude;
-                if ((curT < minDist) || (rt == null))
+                float sqrDistance = v.sqrMagnitude;
+                if ((sqrDistance < minDist) || (closest == null))
                 {
                     // направил агро на машинку, только если она перед ним
                     if (v.x > 0)
                     {
-                        rt = _targets[i];
-                        minDist = curT;
+                        closest = _targets[i];
+                        minDist = sqrDistance;
                     }
                 }
             }
 
-            return rt;
+            return closest;
         }
 
         /// <summary>
