@@ -159,8 +159,7 @@ namespace Assets
 
                     if(kvp.Key == LevelManager.CompletionReason.Destroyed || kvp.Key == LevelManager.CompletionReason.FlippedOver)
                     {
-                        var instance_ = ScreenManager.Instance as LevelManager;
-                        var explosion = Instantiate(instance_._explosion, _body.transform.position, Quaternion.Euler(Vector3.zero), gameObject.transform.parent);
+                        Instantiate(instance._explosion, _body.transform.position, Quaternion.Euler(Vector3.zero), gameObject.transform.parent);
                         gameObject.SetActive(false);
                         
                         AudioManager.Instance.PlayDestroyCar();

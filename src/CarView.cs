@@ -148,8 +148,8 @@ namespace Assets
             {
                 WheelRadius = wheelCollider.radius;
             }
-            GameObject frontWheelInstance = Instantiate(wheelPrefab, _frontWheel.transform, false);
-            GameObject rearWheelInstance = Instantiate(wheelPrefab, _rearWheel.transform, false);
+            Instantiate(wheelPrefab, _frontWheel.transform, false);
+            Instantiate(wheelPrefab, _rearWheel.transform, false);
         }
 
         /// <summary>

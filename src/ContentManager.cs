@@ -294,8 +294,7 @@ namespace Assets
             {
                 using (var fserial = new FileSerializer(path, FileSerializer.Direction.In))
                 {
-                    var result = fserial.Read<Manifest>();
-                    return result;
+                    return fserial.Read<Manifest>();
                 }
             }
             catch (IOException e)

@@ -204,7 +204,7 @@ namespace Assets
             }
 
             var levelManager = Singleton<ScreenManager>.Instance as LevelManager;
-            var blood = Instantiate(levelManager._bloodEffect, transform.position + Vector3.up*0.3f, transform.rotation, transform);
+            Instantiate(levelManager._bloodEffect, transform.position + Vector3.up*0.3f, transform.rotation, transform);
 
             var generalSpeedMultiplier = Mathf.Clamp(velocityAddVector.magnitude / 2f, 1f, 5f);
 

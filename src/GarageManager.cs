@@ -65,10 +65,8 @@ namespace Assets
             OpenMain();
             SelectCar(param._selectedCarId);
 
-            CurrencyInventory param2 = Singleton<PlayerManager>.Instance.Player.Currency;
-
             // инициализируем счётчики денег и энергии
-            _currencyView.Init(param2);
+            _currencyView.Init(Singleton<PlayerManager>.Instance.Player.Currency);
 
             Singleton<AudioManager>.Instance.ChangeMainMusic(_musicClip, false);
 

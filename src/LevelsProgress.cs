@@ -150,17 +150,17 @@ namespace Assets
         {
             _progressData[level._id]._stars = (byte)Mathf.Max(_progressData[level._id]._stars, stars);
 
-            if (_progressData[level._id]._kills < (long)stats.Roadkills)
+            if (_progressData[level._id]._kills < stats.Roadkills)
             {
                 _progressData[level._id]._kills = (int)stats.Roadkills;
             }
 
-            if (_progressData[level._id]._flips < (long)stats.Flips)
+            if (_progressData[level._id]._flips < stats.Flips)
             {
                 _progressData[level._id]._flips = (int)stats.Flips;
             }
 
-            if (_progressData[level._id]._sky < (long)stats.ParatrooperKills)
+            if (_progressData[level._id]._sky < stats.ParatrooperKills)
             {
                 _progressData[level._id]._sky = (int)stats.ParatrooperKills;
             }

@@ -68,11 +68,10 @@ namespace Assets
                     _itemsCount--;
                     continue;
                 }
-                var l = level;
                 var view = Instantiate(_levelPrefab, _levelsView, false);
-                view.name = "LevelView_" + l._name;
+                view.name = "LevelView_" + level._name;
                 view.Init(level);
-                _lvlIds.Add(l._id);
+                _lvlIds.Add(level._id);
                 if (level.GetStars() < 3)
                 {
                     allStars = false;

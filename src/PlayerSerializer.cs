@@ -248,15 +248,13 @@ namespace Assets
         /// </summary>
         public void RecordLevelStatistics(LevelManager.LevelStatistics stats)
         {
-            var data = new Statistics() {
+            Data = new Statistics() {
                 Score = Data.Score + stats.Score,
                 Paratroopers = Data.Paratroopers + stats.ParatrooperKills,
                 Roadkills = Data.Roadkills + stats.Roadkills,
                 Flips = Data.Flips + stats.Flips,
                 SurvivalRecord = Data.SurvivalRecord
             };
-
-            Data = data;
         }
     }
 

@@ -41,7 +41,7 @@ namespace Pool
 
         private PoolObject Create(Vector3 pos, Quaternion rot, int index = -1)
         {
-            GameObject c = UnityEngine.Object.Instantiate(setup.prefab.gameObject, pos, rot) as GameObject;
+            GameObject c = UnityEngine.Object.Instantiate(setup.prefab.gameObject, pos, rot);
             c.name = setup.prefab.name + "(Pool)";
             PoolObject cpo = c.GetComponent<PoolObject>();
 
