@@ -208,8 +208,8 @@ namespace Assets
         }
 
         /// <summary>
-        /// This covers the wheels as well, because they are not children of this transform. The
-        /// roots themselves are not relabelled, only what lies under them.
+        /// The wheels lie under this transform too, and are walked again from their own objects.
+        /// Each root itself is not relabelled, only what lies under it.
         /// </summary>
         public void SetLayerRecursively(int layer)
         {
